@@ -14,7 +14,7 @@ public class BlockVisibility : MonoBehaviour
     {
         foreach (Transform block in transform)
         {
-            if (block.localPosition.y > gameManager.height - 3)
+            if (transform.parent != null && transform.parent.InverseTransformPoint(block.position).y > gameManager.height - 3)
             {
                 block.GetComponent<SpriteRenderer>().enabled = false;
             }
