@@ -78,7 +78,6 @@ namespace UnityEngine
             Stopwatch clock = Stopwatch.StartNew();
             int selected = 0;
             string shown = null;
-            Console.CursorVisible = false;
             while (true)
             {
                 List<KeyCode> keys = new List<KeyCode>();
