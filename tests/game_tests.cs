@@ -55,6 +55,11 @@ public class game_tests
         return grid.GetChild(grid.childCount - 1);
     }
 
+    static Transform preview()
+    {
+        return Object.FindObjectsOfType<movement>().Single(m => m.transform.parent == null).transform;
+    }
+
     // Moves the falling piece by that many columns, drops it and waits until the next one enters.
     static void place(int columns)
     {
@@ -122,8 +127,7 @@ public class game_tests
     public void j4_next_piece_waits_and_current_falls_a_row_a_second()
     {
         gameManager game = play(GameMode.arcade, 0, 0, 0, 9);
-        Transform preview = Object.FindObjectsOfType<movement>().Single(m => m.transform.parent == null).transform;
-        Assert.Equal((12f, 18.5f), (preview.position.x, preview.position.y));
+        Assert.Equal((12f, 18.5f), (preview().position.x, preview().position.y));
         // Entered at (5, 20): Start moves it to 19 and its first fall comes at once.
         Transform piece = falling(game);
         Assert.Equal((5f, 18f), (piece.localPosition.x, piece.localPosition.y));
@@ -380,11 +384,10 @@ public class game_tests
     {
         gameManager game = play(GameMode.arcade, 0, 0, 0, 9);
         Transform piece = falling(game);
-        Transform preview = Object.FindObjectsOfType<movement>().Single(m => m.transform.parent == null).transform;
         // The T's centre is on row 18: its top block, on row 19, stays hidden.
         Assert.Equal("-1,0 0,0 0,1 1,0", shape(piece));
         Assert.Equal(new[] { true, true, true, false }, piece.Cast<Transform>().Select(b => b.GetComponent<SpriteRenderer>().enabled));
-        Assert.All(preview.Cast<Transform>(), b => Assert.True(b.GetComponent<SpriteRenderer>().enabled));
+        Assert.All(preview().Cast<Transform>(), b => Assert.True(b.GetComponent<SpriteRenderer>().enabled));
         wait(1);
         Assert.All(piece.Cast<Transform>(), b => Assert.True(b.GetComponent<SpriteRenderer>().enabled));
     }

@@ -51,7 +51,7 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object
         {
-            GameObject source = original as GameObject ?? ((Component)(Object)original).gameObject;
+            GameObject source = owner(original);
             GameObject clone = copy(source, null);
             foreach (MonoBehaviour behaviour in GameObject.tree(clone).SelectMany(g => g.components).OfType<MonoBehaviour>())
             {
@@ -63,10 +63,15 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             T clone = Instantiate(original);
-            Transform transform = clone is GameObject gameObject ? gameObject.transform : ((Component)(Object)clone).transform;
+            Transform transform = owner(clone).transform;
             transform.localPosition = position;
             transform.angle = (float)(Math.Atan2(rotation.z, rotation.w) * 360 / Math.PI);
             return clone;
+        }
+
+        static GameObject owner(Object obj)
+        {
+            return obj as GameObject ?? ((Component)obj).gameObject;
         }
 
         // Unity copies serialized fields only: here the public ones, so private ones start fresh.

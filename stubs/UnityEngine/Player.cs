@@ -47,7 +47,7 @@ namespace UnityEngine
                 }
                 scenes[SceneManager.loading]();
                 SceneManager.loading = null;
-                foreach (MonoBehaviour behaviour in behaviours())
+                foreach (MonoBehaviour behaviour in Object.FindObjectsOfType<MonoBehaviour>())
                 {
                     behaviour.call("Awake");
                 }
@@ -55,21 +55,16 @@ namespace UnityEngine
             Time.deltaTime = deltaTime;
             Time.time += deltaTime;
             Input.pressed = new HashSet<KeyCode>(keys);
-            foreach (MonoBehaviour behaviour in behaviours().Where(b => b.enabled && !b.started))
+            foreach (MonoBehaviour behaviour in Object.FindObjectsOfType<MonoBehaviour>().Where(b => b.enabled && !b.started))
             {
                 behaviour.started = true;
                 behaviour.call("Start");
             }
-            foreach (MonoBehaviour behaviour in behaviours().Where(b => b.enabled && b.started))
+            foreach (MonoBehaviour behaviour in Object.FindObjectsOfType<MonoBehaviour>().Where(b => b.enabled && b.started))
             {
                 behaviour.call("Update");
             }
             Object.carryOutDestroys();
-        }
-
-        static List<MonoBehaviour> behaviours()
-        {
-            return GameObject.scene().SelectMany(g => g.components).OfType<MonoBehaviour>().ToList();
         }
 
         // About 30 frames a second until the process is stopped (Ctrl+C).
@@ -78,6 +73,7 @@ namespace UnityEngine
             Stopwatch clock = Stopwatch.StartNew();
             int selected = 0;
             string shown = null;
+            List<Button> buttons = visibleButtons();
             while (true)
             {
                 List<KeyCode> keys = new List<KeyCode>();
@@ -97,8 +93,7 @@ namespace UnityEngine
                     enter |= key.Key == ConsoleKey.Enter;
                     selected += key.Key == ConsoleKey.DownArrow ? 1 : key.Key == ConsoleKey.UpArrow ? -1 : 0;
                 }
-                // Unity's keyboard navigation: Up and Down choose among the visible buttons, Enter clicks.
-                List<Button> buttons = visibleButtons();
+                // Unity's keyboard navigation: Up and Down choose among the buttons shown, Enter clicks.
                 selected = Math.Clamp(selected, 0, Math.Max(buttons.Count - 1, 0));
                 if (enter && buttons.Count > 0)
                 {
