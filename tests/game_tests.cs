@@ -209,6 +209,9 @@ public class game_tests
         Assert.Equal("..........", row(1));
         Assert.Equal((100, "Lines: 1", 1), (game.score, game.linesText.text, game.level));
         Assert.Equal(1f - 0.05f, game.getInterval());
+        // Restarting sets the level and the fall interval back together.
+        frame(KeyCode.F2);
+        Assert.Equal((1, 1f), (game.level, game.getInterval()));
     }
 
     [Fact]

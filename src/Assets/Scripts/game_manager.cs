@@ -512,6 +512,7 @@ public class gameManager : MonoBehaviour
     {
         score = 0;
         level = 1;
+        interval = 1f;
         totalLines = 0;
         elapsedTime = 0;
         totalPieces = 0;
