@@ -12,7 +12,7 @@ public class gameManager : MonoBehaviour
     private int totalPieces;
     private float elapsedTime;
     private float interval = 1f;
-    private float highlightInterval = 0.5f;
+    private float highlightTime = 0.5f;
     private float initialTime;
     public Transform[] pieces;
     public GameObject ironBlock;
@@ -170,7 +170,7 @@ public class gameManager : MonoBehaviour
         }
 
         // Wait a little to make the game looks nice
-        if (!waitNextFrame || (elapsedTime - highlightInterval > 0.3f))
+        if (!waitNextFrame || (elapsedTime - highlightTime > 0.3f))
         {
             waitNextFrame = false;
 
@@ -349,7 +349,7 @@ public class gameManager : MonoBehaviour
                 --y;
                 ++multiplier;
 
-                highlightInterval = elapsedTime;
+                highlightTime = elapsedTime;
                 waitNextFrame = true;
                 break; // not the solution that someone would call elegant, but it works
             }
@@ -375,7 +375,7 @@ public class gameManager : MonoBehaviour
                         grid[x, y].GetComponent<SpriteRenderer>().color = tempColor;
                     }
 
-                    highlightInterval = elapsedTime;
+                    highlightTime = elapsedTime;
                     waitNextFrame = true;
                 }
             }
