@@ -89,7 +89,7 @@ public class game_tests
     }
 
     [Fact]
-    public void j1_menu_shows_a_button_per_challenge()
+    public void menu_shows_a_button_per_challenge()
     {
         SceneManager.LoadScene("MainMenu");
         frame();
@@ -101,7 +101,7 @@ public class game_tests
     }
 
     [Fact]
-    public void j2_challenge_button_stores_it_and_opens_the_game()
+    public void challenge_button_stores_it_and_opens_the_game()
     {
         SceneManager.LoadScene("MainMenu");
         frame();
@@ -113,7 +113,7 @@ public class game_tests
     }
 
     [Fact]
-    public void j3_arcade_button_starts_arcade()
+    public void arcade_button_starts_arcade()
     {
         appManager.GlobalInfo.setGameMode((int)GameMode.score);
         SceneManager.LoadScene("MainMenu");
@@ -124,7 +124,7 @@ public class game_tests
     }
 
     [Fact]
-    public void j4_next_piece_waits_and_current_falls_a_row_a_second()
+    public void next_piece_waits_and_current_falls_a_row_a_second()
     {
         gameManager game = play(GameMode.arcade, 0, 0, 0, 9);
         Assert.Equal((12f, 18.5f), (preview().position.x, preview().position.y));
@@ -138,7 +138,7 @@ public class game_tests
     }
 
     [Fact]
-    public void j5_arrows_move_rotate_and_drop()
+    public void arrows_move_rotate_and_drop()
     {
         gameManager game = play(GameMode.arcade, 0, 0, 0, 1287);
         Transform piece = falling(game);
@@ -194,7 +194,7 @@ public class game_tests
     }
 
     [Fact]
-    public void j6_full_row_is_highlighted_then_cleared_and_the_level_rises()
+    public void full_row_is_highlighted_then_cleared_and_the_level_rises()
     {
         gameManager game = play(GameMode.arcade, 0, 0, 0, 35);
         // Level 0, so that the first line (1 > 0 * 0) raises it.
@@ -215,7 +215,7 @@ public class game_tests
     }
 
     [Fact]
-    public void j7_iron_block_takes_two_clears()
+    public void iron_block_takes_two_clears()
     {
         gameManager game = play(GameMode.arcade, 0, 0, 0, 1172327);
         place(-4);
@@ -232,7 +232,7 @@ public class game_tests
     }
 
     [Fact]
-    public void j8_bomb_clears_the_square_around_it()
+    public void bomb_clears_the_square_around_it()
     {
         play(GameMode.arcade, 0, 0, 0, 4204);
         place(0);
@@ -254,7 +254,7 @@ public class game_tests
     [InlineData(GameMode.score, 5000, 0, 0, "Needed score: 5000")]
     [InlineData(GameMode.survival, 0, 0, 50, "Remaining pieces: 49")]
     [InlineData(GameMode.timeAttack, 1000, 60, 0, "Remaining time: 60")]
-    public void j9_hud_shows_score_level_lines_and_goal(GameMode mode, int goal, int timeLimit, int pieces, string goalLine)
+    public void hud_shows_score_level_lines_and_goal(GameMode mode, int goal, int timeLimit, int pieces, string goalLine)
     {
         gameManager game = play(mode, goal, timeLimit, pieces, 9);
         Assert.Equal(("0", "Level: 1", "Lines: 0", goalLine), (game.scoreText.text, game.levelText.text, game.linesText.text, game.goalText.text));
@@ -263,7 +263,7 @@ public class game_tests
     [Theory]
     [InlineData(GameMode.score)]
     [InlineData(GameMode.timeAttack)]
-    public void j10_goal_score_wins_when_a_piece_lands(GameMode mode)
+    public void goal_score_wins_when_a_piece_lands(GameMode mode)
     {
         gameManager game = play(mode, 5000, 60, 0, 9);
         for (int i = 0; i < 5; ++i)
@@ -312,7 +312,7 @@ public class game_tests
     }
 
     [Fact]
-    public void j11_pause_freezes_give_up_loses_r_restarts_m_opens_the_menu()
+    public void pause_freezes_give_up_loses_r_restarts_m_opens_the_menu()
     {
         gameManager game = play(GameMode.timeAttack, 1000, 60, 0, 9);
         Transform piece = falling(game);
@@ -367,7 +367,7 @@ public class game_tests
     }
 
     [Fact]
-    public void j12_test_keys_change_level_and_score()
+    public void test_keys_change_level_and_score()
     {
         gameManager game = play(GameMode.arcade, 0, 0, 0, 9);
         frame(KeyCode.KeypadPlus);
@@ -383,7 +383,7 @@ public class game_tests
     }
 
     [Fact]
-    public void j13_blocks_in_the_top_rows_stay_hidden_and_the_preview_shows()
+    public void blocks_in_the_top_rows_stay_hidden_and_the_preview_shows()
     {
         gameManager game = play(GameMode.arcade, 0, 0, 0, 9);
         Transform piece = falling(game);
