@@ -203,7 +203,7 @@ public class game_tests
         place(3);
         frame(KeyCode.DownArrow);
         wait(1 + step);
-        Assert.All(Enumerable.Range(0, 10), x => Assert.Equal(0.5f, gameManager.grid[x, 0].GetComponent<SpriteRenderer>().color.a));
+        Assert.All(Enumerable.Range(0, gameManager.width), x => Assert.Equal(0.5f, gameManager.grid[x, 0].GetComponent<SpriteRenderer>().color.a));
         wait(2);
         Assert.Equal("........xx", row(0));
         Assert.Equal("..........", row(1));
